@@ -1,8 +1,12 @@
 EXAMPLE = example/bin/Debug/net48/Example.exe
+export LD_LIBRARY_PATH := $(CURDIR)/stubs
 
 .PHONY: build test run
 
-build:
+stubs/libdesproc.so: stubs/desproc.c
+	gcc -shared -fPIC -o stubs/libdesproc.so stubs/desproc.c -lcrypto
+
+build: stubs/libdesproc.so
 	dotnet build example
 
 test: build

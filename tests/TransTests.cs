@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 using Trans;
 using Xunit;
@@ -18,6 +21,42 @@ namespace Trans.Tests
 			string strDest;
 			Assert.False(new Func().GetDestStr("12345678", out strDest));
 			Assert.Equal("请下载密钥后试用！", strDest);
+		}
+
+		[Fact]
+		public void GetDestStr_StoredKey_EnciphersTno()
+		{
+			RegistryKey thisApp = Registry.LocalMachine.CreateSubKey(strAppKey);
+			thisApp.SetValue("Key", "0123456789ABCDEFFEDCBA9876543210");
+			thisApp.Close();
+
+			string strDest;
+			Assert.True(new Func().GetDestStr("12345678", out strDest), strDest);
+			Assert.Matches("^[0-9A-F]{16}\\|[0-9A-F]{16}$", strDest);
+
+			string[] strParts = strDest.Split('|');
+			TripleDES tdes = TripleDES.Create();
+			tdes.Mode = CipherMode.ECB;
+			tdes.Padding = PaddingMode.None;
+			tdes.Key = HexToBytes("0123456789ABCDEFFEDCBA9876543210");
+			byte[] bRandom = HexToBytes(strParts[0]);
+			byte[] bDist = tdes.CreateEncryptor().TransformFinalBlock(bRandom, 0, 8);
+
+			DES des = DES.Create();
+			des.Mode = CipherMode.ECB;
+			des.Padding = PaddingMode.None;
+			des.Key = bDist;
+			byte[] bTno = Encoding.ASCII.GetBytes("12345678");
+			byte[] bCipher = des.CreateEncryptor().TransformFinalBlock(bTno, 0, 8);
+			Assert.Equal(BitConverter.ToString(bCipher).Replace("-", ""), strParts[1]);
+		}
+
+		static byte[] HexToBytes(string strHex)
+		{
+			byte[] bBuff = new byte[strHex.Length / 2];
+			for (int i = 0; i < bBuff.Length; i++)
+				bBuff[i] = Convert.ToByte(strHex.Substring(i * 2, 2), 16);
+			return bBuff;
 		}
 	}
 }
