@@ -12,5 +12,7 @@ build: stubs/libdesproc.so
 test: build
 	MONO_REGISTRY_PATH=$$(mktemp -d) xvfb-run -a dotnet test tests
 
+# socat 的 pty 对：COM1 给 Frm_Trans，uKey 是设备那一端
 run: build
-	mono $(EXAMPLE) $(TNO)
+	socat pty,link=COM1,raw,echo=0 pty,link=uKey,raw,echo=0 & sleep 1; \
+	mono $(EXAMPLE) $(TNO); kill $$!

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Microsoft.Win32;
 using Trans;
 using Xunit;
@@ -49,6 +52,42 @@ namespace Trans.Tests
 			byte[] bTno = Encoding.ASCII.GetBytes("12345678");
 			byte[] bCipher = des.CreateEncryptor().TransformFinalBlock(bTno, 0, 8);
 			Assert.Equal(BitConverter.ToString(bCipher).Replace("-", ""), strParts[1]);
+		}
+
+		[Fact]
+		public void FrmTrans_KeyFromUKey_IsStored()
+		{
+			// socat 的 pty 对：COM1 给 Frm_Trans，uKey 是设备那一端（先删掉上次留下的链接）
+			File.Delete("COM1");
+			File.Delete("uKey");
+			Process socat = Process.Start("socat", "pty,link=COM1,raw,echo=0 pty,link=uKey,raw,echo=0");
+			try
+			{
+				for (int i = 0; i < 50 && !File.Exists("uKey"); i++)
+					Thread.Sleep(100);
+
+				// 在后台线程显示：串口打不开时的 MessageBox 不会挡住测试
+				Thread thShow = new Thread(() => new Frm_Trans().Show());
+				thShow.IsBackground = true;
+				thShow.Start();
+				thShow.Join(5000);
+				byte[] bKey = HexToBytes("00112233445566778899AABBCCDDEEFF");
+				using (FileStream fs = new FileStream("uKey", FileMode.Open, FileAccess.Write))
+					fs.Write(bKey, 0, bKey.Length);
+
+				string strKey = null;
+				for (int i = 0; i < 50 && strKey != "00112233445566778899AABBCCDDEEFF"; i++)
+				{
+					Thread.Sleep(100);
+					RegistryKey thisApp = Registry.LocalMachine.OpenSubKey(strAppKey);
+					strKey = thisApp == null ? null : (string)thisApp.GetValue("Key");
+				}
+				Assert.Equal("00112233445566778899AABBCCDDEEFF", strKey);
+			}
+			finally
+			{
+				socat.Kill();
+			}
 		}
 
 		static byte[] HexToBytes(string strHex)
