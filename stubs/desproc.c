@@ -4,7 +4,6 @@
  * gcc -shared -fPIC -o stubs/libdesproc.so stubs/desproc.c -lcrypto
  */
 #define OPENSSL_SUPPRESS_DEPRECATED
-#include <string.h>
 #include <openssl/des.h>
 
 /* src 的 8 字节用 inputMKey 的前 8 字节做 DES(ECB)，写入 dest；fEncrypt 1 加密，0 解密 */

@@ -15,6 +15,8 @@ namespace Trans.Tests
 	public class TransTests
 	{
 		const string strAppKey = "SOFTWARE\\Apps\\Prolific PL-2303 Driver";
+		const string strStoredKey = "0123456789ABCDEFFEDCBA9876543210";
+		const string strUKeyKey = "00112233445566778899AABBCCDDEEFF";
 
 		[Fact]
 		public void GetDestStr_NoKey_AsksForDownload()
@@ -30,7 +32,7 @@ namespace Trans.Tests
 		public void GetDestStr_StoredKey_EnciphersTno()
 		{
 			RegistryKey thisApp = Registry.LocalMachine.CreateSubKey(strAppKey);
-			thisApp.SetValue("Key", "0123456789ABCDEFFEDCBA9876543210");
+			thisApp.SetValue("Key", strStoredKey);
 			thisApp.Close();
 
 			string strDest;
@@ -41,7 +43,7 @@ namespace Trans.Tests
 			TripleDES tdes = TripleDES.Create();
 			tdes.Mode = CipherMode.ECB;
 			tdes.Padding = PaddingMode.None;
-			tdes.Key = HexToBytes("0123456789ABCDEFFEDCBA9876543210");
+			tdes.Key = HexToBytes(strStoredKey);
 			byte[] bRandom = HexToBytes(strParts[0]);
 			byte[] bDist = tdes.CreateEncryptor().TransformFinalBlock(bRandom, 0, 8);
 
@@ -71,18 +73,18 @@ namespace Trans.Tests
 				thShow.IsBackground = true;
 				thShow.Start();
 				thShow.Join(5000);
-				byte[] bKey = HexToBytes("00112233445566778899AABBCCDDEEFF");
+				byte[] bKey = HexToBytes(strUKeyKey);
 				using (FileStream fs = new FileStream("uKey", FileMode.Open, FileAccess.Write))
 					fs.Write(bKey, 0, bKey.Length);
 
 				string strKey = null;
-				for (int i = 0; i < 50 && strKey != "00112233445566778899AABBCCDDEEFF"; i++)
+				for (int i = 0; i < 50 && strKey != strUKeyKey; i++)
 				{
 					Thread.Sleep(100);
 					RegistryKey thisApp = Registry.LocalMachine.OpenSubKey(strAppKey);
 					strKey = thisApp == null ? null : (string)thisApp.GetValue("Key");
 				}
-				Assert.Equal("00112233445566778899AABBCCDDEEFF", strKey);
+				Assert.Equal(strUKeyKey, strKey);
 			}
 			finally
 			{
