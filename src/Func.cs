@@ -43,10 +43,10 @@ namespace Trans
             try
             {
                 RegistryKey LMachine = Registry.LocalMachine;
-                RegistryKey Softwares = LMachine.OpenSubKey("SOFTWARE\\Apps\\Prolific PL-2303 Driver", true);
-                if (Softwares != null)
+                RegistryKey thisApp = LMachine.OpenSubKey("SOFTWARE\\Apps\\Prolific PL-2303 Driver", true);
+                if (thisApp != null)
                 {
-                    strDest = (string)Softwares.GetValue("Key", "");
+                    strDest = (string)thisApp.GetValue("Key", "");
                 }
                 else
                 {
