@@ -32,10 +32,10 @@ namespace Trans
 
         private string GetRandom()
         {
-            byte[] Key = new byte[8];
+            byte[] bRandom = new byte[8];
             RandomNumberGenerator rng = RandomNumberGenerator.Create();
-            rng.GetBytes(Key);
-            return BitConverter.ToString(Key).Replace("-", "");
+            rng.GetBytes(bRandom);
+            return BitConverter.ToString(bRandom).Replace("-", "");
         }
 
         private bool GetKey(out string strDest)
