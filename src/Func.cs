@@ -75,11 +75,11 @@ namespace Trans
                     return false;
                 }
 
-                byte[] dataDest = new byte[16];
-                byte[] Destdata = new byte[8];
-                GetCalcDistKey(StrToHexByte(strRandom), StrToHexByte(strKey), 2, dataDest);
-                Single_des(Encoding.Default.GetBytes(strTno), dataDest, Destdata, 1);
-                strDest = strRandom + "|" + BitConverter.ToString(Destdata).Replace("-", ""); 
+                byte[] bDistKey = new byte[16];
+                byte[] bCipher = new byte[8];
+                GetCalcDistKey(StrToHexByte(strRandom), StrToHexByte(strKey), 2, bDistKey);
+                Single_des(Encoding.Default.GetBytes(strTno), bDistKey, bCipher, 1);
+                strDest = strRandom + "|" + BitConverter.ToString(bCipher).Replace("-", ""); 
                 return true;
                
             }
